@@ -14,7 +14,7 @@ namespace Dalnolin.Log
     {
         private const string separator = "--------------------------------------------------------------------------------------------------------------------";
         private static string _versionNumber;
-        private static string logPath = Path.Combine(@"C:\ProgramData\Dalnolin", "log_dalnolin.txt");
+        private static string logPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dalnolin", "log_dalnolin.txt");
 
         private static DalnolinEventLog _logger = new DalnolinEventLog();
 
@@ -22,6 +22,11 @@ namespace Dalnolin.Log
         {
             try
             {
+                var logDirectory = new DirectoryInfo(Path.GetDirectoryName(logPath));
+
+                if (!logDirectory.Exists)
+                    logDirectory.Create();
+
                 if (!File.Exists(logPath))
                     File.CreateText(logPath).Close();
 
