@@ -15,9 +15,9 @@ namespace Dalnolin.Log
 
             foreach (var frame in s.GetFrames())
             {
-                var methodName = frame.GetMethod().DeclaringType == null ? "null" : frame.GetMethod().DeclaringType.Name;
-                var stackItem = methodName + "." + frame.GetMethod().Name;
-                if (!filters.Any(ex => stackItem.Contains(ex)))
+                var typeName = frame.GetMethod().DeclaringType == null ? "null" : frame.GetMethod().DeclaringType.Name;
+                var stackItem = typeName + "." + frame.GetMethod().Name;
+                if (!filters.Any(filter => stackItem.Contains(filter)))
                 {
                     stack += stackItem + "\r\n";
                 }
@@ -32,9 +32,9 @@ namespace Dalnolin.Log
 
             foreach (var frame in s.GetFrames().Take(framesCount))
             {
-                var methodName = frame.GetMethod().DeclaringType == null ? "null" : frame.GetMethod().DeclaringType.Name;
-                var stackItem = methodName + "." + frame.GetMethod().Name;
-                if (!filters.Any(ex => stackItem.Contains(ex)))
+                var typeName = frame.GetMethod().DeclaringType == null ? "null" : frame.GetMethod().DeclaringType.Name;
+                var stackItem = typeName + "." + frame.GetMethod().Name;
+                if (!filters.Any(filter => stackItem.Contains(filter)))
                 {
                     stack += stackItem + "\r\n";
                 }
