@@ -62,14 +62,14 @@ namespace Dalnolin.Log
                 var fullpath = "";
 
                 var filename = RemoveInvalidChars(string.Format("Log-{0}-{1:yyyy-MM-dd_hh-mm-ss-tt}.evtx", user, DateTime.Now));
-                var desktopPath = Path.GetTempPath();
+                var tempPath = Path.GetTempPath();
 
                 if (exportPath != "")
                 {
                     fullpath = Path.Combine(exportPath, filename);
                 }
                 else
-                    fullpath = Path.Combine(desktopPath, filename);
+                    fullpath = Path.Combine(tempPath, filename);
 
                 var session = new EventLogSession();
                 session.ExportLogAndMessages("Application", PathType.LogName, "*", fullpath);
