@@ -235,25 +235,25 @@ namespace Dalnolin.Log
 
                 if (logfile.Exists)
                 {
-                    using (var Writer = logfile.AppendText())
+                    using (var writer = logfile.AppendText())
                     {
-                        await Writer.WriteLineAsync(logString.ToString());
+                        await writer.WriteLineAsync(logString.ToString());
                     }
                 }
                 else
                 {
-                    using (var sw = File.Create(logfile.FullName))
+                    using (var fileStream = File.Create(logfile.FullName))
                     {
-                        using (var Writer = new StreamWriter(sw))
+                        using (var writer = new StreamWriter(fileStream))
                         {
-                            await Writer.WriteLineAsync(logString.ToString());
+                            await writer.WriteLineAsync(logString.ToString());
                         }
                     }
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                Console.WriteLine(string.Format("Exception Reporting File:\r\n{0}", ex2));
+                Console.WriteLine(string.Format("Exception Reporting File:\r\n{0}", ex));
             }
         }
 
