@@ -39,12 +39,10 @@ namespace Dalnolin.Log
         {
             try
             {
-                var dumpResult = string.Empty;
                 using (var dump = new Dumper(depth))
                 {
-                    dumpResult = dump.WriteObject(prefix, element);
+                    return dump.WriteObject(prefix, element);
                 }
-                return dumpResult;
             }
             catch (Exception ex)
             {
@@ -226,7 +224,7 @@ namespace Dalnolin.Log
 
             if (o is DateTime)
             {
-                dumpResult += ((DateTime)o).ToString();
+                dumpResult += o.ToString();
                 return;
             }
 
